@@ -87,7 +87,7 @@ namespace Ixvera.IFace.Tbsi
 			// Serialize method into stream
 			IntMarshaller.Encode(toSend.Writer, 0, ch);
 			ByteMarshaller.Encode(toSend.Writer, (byte)0, ch);
-			IntMarshaller.Encode(toSend.Writer, 0, ch); // the method
+			IntMarshaller.Encode(toSend.Writer, (int)FunctionID.TBSI__CONNECT, ch); // the method
 
 			// Send connect (this blocks) and get result stream
 			ByteStream received = ch.Send(toSend, true);

@@ -52,7 +52,7 @@ namespace Ixvera.IFace.Tbsi
 				// Serialize method into stream.
 				IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
 				ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-				IntMarshaller.Encode(toSend.Writer, 1, mConnectionHandler);
+				IntMarshaller.Encode(toSend.Writer, (int)FunctionID.TBSI__REMOVE_REF, mConnectionHandler);
 
 				// RemoveRef method.
 				IntMarshaller.Encode(toSend.Writer, mReferenceCount, mConnectionHandler);
@@ -93,7 +93,7 @@ namespace Ixvera.IFace.Tbsi
 				// serialize
 				IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
 				ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-				IntMarshaller.Encode(toSend.Writer, 2, mConnectionHandler);
+				IntMarshaller.Encode(toSend.Writer, (int)FunctionID.TBSI_REGISTER_BITMAP_CLIENT, mConnectionHandler);
 				TransactionBitmapClientMarshaller.Encode(toSend.Writer, client, mConnectionHandler, mBrokers);
 				StringMarshaller.Encode(toSend.Writer, clientIpAddress, mConnectionHandler);
 
@@ -122,7 +122,7 @@ namespace Ixvera.IFace.Tbsi
 				// serialize
 				IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
 				ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-				IntMarshaller.Encode(toSend.Writer, 3, mConnectionHandler);
+				IntMarshaller.Encode(toSend.Writer, (int)FunctionID.TBSI_REGISTER_CONFIG_CLIENT, mConnectionHandler);
 				TransactionConfigClientMarshaller.Encode(toSend.Writer, client, mConnectionHandler, mBrokers);
 				StringMarshaller.Encode(toSend.Writer, clientId, mConnectionHandler);
 

@@ -52,7 +52,7 @@ namespace Ixvera.IFace.Tbsi
 				// Serialize method into stream.
 				IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
 				ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-				IntMarshaller.Encode(toSend.Writer, 4, mConnectionHandler);
+				IntMarshaller.Encode(toSend.Writer, (int)FunctionID.TRANSACTIONBITMAPCLIENT__REMOVE_REF, mConnectionHandler);
 
 				// RemoveRef method.
 				IntMarshaller.Encode(toSend.Writer, mReferenceCount, mConnectionHandler);
@@ -86,7 +86,7 @@ namespace Ixvera.IFace.Tbsi
 				// serialize
 				IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
 				ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-				IntMarshaller.Encode(toSend.Writer, 5, mConnectionHandler);
+				IntMarshaller.Encode(toSend.Writer, (int)FunctionID.TRANSACTIONBITMAPCLIENT_SET_BLACKPOINT_COMPENSATION, mConnectionHandler);
 				BlackpointCompensationMarshaller.Encode(toSend.Writer, blackpointCompensation, mConnectionHandler);
 
 				ByteStream received = mConnectionHandler.Send(toSend, true);
@@ -109,7 +109,7 @@ namespace Ixvera.IFace.Tbsi
 				// serialize
 				IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
 				ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-				IntMarshaller.Encode(toSend.Writer, 6, mConnectionHandler);
+				IntMarshaller.Encode(toSend.Writer, (int)FunctionID.TRANSACTIONBITMAPCLIENT_RELEASE_BITMAP, mConnectionHandler);
 				IntMarshaller.Encode(toSend.Writer, frameId, mConnectionHandler);
 				IntMarshaller.Encode(toSend.Writer, bitmapId, mConnectionHandler);
 				StringMarshaller.Encode(toSend.Writer, ripUnitId, mConnectionHandler);
@@ -131,7 +131,7 @@ namespace Ixvera.IFace.Tbsi
 				// serialize
 				IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
 				ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-				IntMarshaller.Encode(toSend.Writer, 7, mConnectionHandler);
+				IntMarshaller.Encode(toSend.Writer, (int)FunctionID.TRANSACTIONBITMAPCLIENT_ABORT_CURRENT_PROCESSING, mConnectionHandler);
 
 				ByteStream received = mConnectionHandler.Send(toSend, true);
 				mConnectionHandler.Free(received);
