@@ -12,7 +12,7 @@ namespace Ixvera.IFace.Tbsi
 
 		public virtual IStub MakeTbsiStub(object key, int id, ConnectionHandler ch, IInterfaceBrokers brokers, ITbsi instance)
 		{		
-			return new TbsiStub(key, id, ch, brokers, (ITbsi)instance);
+			return new TbsiStub(key, id, ch, brokers, instance);
 		}
 
 		public virtual ITbsi GetTbsiInstance(IStub stub)
@@ -27,7 +27,7 @@ namespace Ixvera.IFace.Tbsi
 
 		public virtual IStub MakeTransactionBitmapClientStub(object key, int id, ConnectionHandler ch, IInterfaceBrokers brokers, ITransactionBitmapClient instance)
 		{		
-			return new TransactionBitmapClientStub(key, id, ch, brokers, (ITransactionBitmapClient)instance);
+			return new TransactionBitmapClientStub(key, id, ch, brokers, instance);
 		}
 
 		public virtual ITransactionBitmapClient GetTransactionBitmapClientInstance(IStub stub)
@@ -42,7 +42,7 @@ namespace Ixvera.IFace.Tbsi
 
 		public virtual IStub MakeTransactionConfigClientStub(object key, int id, ConnectionHandler ch, IInterfaceBrokers brokers, ITransactionConfigClient instance)
 		{		
-			return new TransactionConfigClientStub(key, id, ch, brokers, (ITransactionConfigClient)instance);
+			return new TransactionConfigClientStub(key, id, ch, brokers, instance);
 		}
 
 		public virtual ITransactionConfigClient GetTransactionConfigClientInstance(IStub stub)
@@ -57,7 +57,7 @@ namespace Ixvera.IFace.Tbsi
 
 		public virtual IStub MakeTransactionBitmapServerStub(object key, int id, ConnectionHandler ch, IInterfaceBrokers brokers, ITransactionBitmapServer instance)
 		{		
-			return new TransactionBitmapServerStub(key, id, ch, brokers, (ITransactionBitmapServer)instance);
+			return new TransactionBitmapServerStub(key, id, ch, brokers, instance);
 		}
 
 		public virtual ITransactionBitmapServer GetTransactionBitmapServerInstance(IStub stub)
@@ -72,7 +72,7 @@ namespace Ixvera.IFace.Tbsi
 
 		public virtual IStub MakeTransactionConfigServerStub(object key, int id, ConnectionHandler ch, IInterfaceBrokers brokers, ITransactionConfigServer instance)
 		{		
-			return new TransactionConfigServerStub(key, id, ch, brokers, (ITransactionConfigServer)instance);
+			return new TransactionConfigServerStub(key, id, ch, brokers, instance);
 		}
 
 		public virtual ITransactionConfigServer GetTransactionConfigServerInstance(IStub stub)
