@@ -49,8 +49,7 @@ namespace Ixvera.IFace.Tbsi
             {
                 return false;
             }
-            return 1 == 1
-                  && lhs.Licensed == rhs.Licensed
+            return lhs.Licensed == rhs.Licensed
                   && lhs.SraVersion == rhs.SraVersion
                   && lhs.MaxXSize == rhs.MaxXSize
                   && lhs.MaxZSize == rhs.MaxZSize
@@ -69,7 +68,7 @@ namespace Ixvera.IFace.Tbsi
             if (SraVersion != null)
             {
                 w.Append("; sra_version=");
-                w.Append(SraVersion.ToString());
+                w.Append(SraVersion);
             }
             else
             {
@@ -88,9 +87,7 @@ namespace Ixvera.IFace.Tbsi
     {
         public static int SizeOf(ConfigInfo value)
         {
-            return
-                   0
-                 + BoolMarshaller.SizeOf(value.Licensed)
+            return BoolMarshaller.SizeOf(value.Licensed)
                  + StringMarshaller.SizeOf(value.SraVersion)
                  + IntMarshaller.SizeOf(value.MaxXSize)
                  + IntMarshaller.SizeOf(value.MaxZSize)
